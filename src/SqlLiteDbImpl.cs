@@ -61,9 +61,8 @@ namespace Quadabex.Library
             if (!File.Exists(_dbFilePath))
             {
                 // Creates missing parent folders first, because CreateFile fails when the
-                // directory does not exist. A bare file name gives an empty directory name, and
-                // that makes CreateDirectory throw.
-                Directory.CreateDirectory(Path.GetDirectoryName(_dbFilePath));
+                // directory does not exist. The full path gives a bare file name its working folder.
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_dbFilePath)));
                 SQLiteConnection.CreateFile(_dbFilePath);
             }
             // Opening once here surfaces a bad path or unreadable file at construction time rather
@@ -92,7 +91,7 @@ namespace Quadabex.Library
         }
 
         /// <summary>
-        /// Reports SqLite; the value is identical in both implementations.
+        /// Reports SqLite, the type that DatabaseHelper maps to this class.
         /// </summary>
         public DatabaseHelper.DatabaseType DatabaseType
         {
@@ -123,6 +122,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 res = command.ExecuteNonQuery();
                 _sqlConnection.Close();
@@ -171,6 +171,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 object res = command.ExecuteScalar();
                 _sqlConnection.Close();
@@ -223,6 +224,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 // The reader is not disposed here; the finally block closes the connection after
                 // Load has consumed all rows.

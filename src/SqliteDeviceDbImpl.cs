@@ -58,9 +58,11 @@ namespace Quadabex.Library
         {
             var tConn = new SqliteConnection(_connectionString);
             //if a new database is requested, delete the existing file
-            //so that opening the connection creates a fresh DB
+            //so that opening the connection creates a fresh DB; the pool's connections on this
+            //file are cleared first, as they would still read the deleted one
             if (_createNew && File.Exists(_dbFilePath))
             {
+                SqliteConnection.ClearPool(tConn);
                 File.Delete(_dbFilePath);
             }
             // Opening once here surfaces a bad path or unreadable file at construction time rather
@@ -89,12 +91,11 @@ namespace Quadabex.Library
         }
 
         /// <summary>
-        /// Reports SqLite, not SqLiteDevice, so this value cannot tell the two implementations
-        /// apart.
+        /// Reports SqLiteDevice, the type that DatabaseHelper maps to this class.
         /// </summary>
         public DatabaseHelper.DatabaseType DatabaseType
         {
-            get { return DatabaseHelper.DatabaseType.SqLite; }
+            get { return DatabaseHelper.DatabaseType.SqLiteDevice; }
         }
 
         SQLite.SQLiteAsyncConnection IDatabaseHelper.SqliteConnection
@@ -136,6 +137,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 res = command.ExecuteNonQuery();
                 _sqlConnection.Close();
@@ -186,6 +188,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 object res = command.ExecuteScalar();
                 _sqlConnection.Close();
@@ -246,6 +249,7 @@ namespace Quadabex.Library
                         command.CommandType = CommandType.Text;
                         break;
                 }
+                parameters?.ForEach(p => command.Parameters.AddWithValue(p.Name, p.Value));
                 _sqlConnection.Open();
                 using (var rd = command.ExecuteReader())
                 {
