@@ -252,20 +252,31 @@ namespace Quadabex.Library
 
         public void Dispose()
         {
-            if (_sqlConnection != null && _sqlConnection.State != ConnectionState.Closed)
+            if (_sqlConnection != null)
             {
-                _sqlConnection.Close();
+                _sqlConnection.Dispose();
                 _sqlConnection = null;
             }
+            _sqliteConnection?.CloseAsync().GetAwaiter().GetResult();
         }
 
         public DataTable GetSchemaForTable(DbDataAdapter da)
         {
             var schema = new DataTable();
-            _sqlConnection.Open();
-            da.FillSchema(schema, SchemaType.Source);
-            _sqlConnection.Close();
-            return schema;
+            try
+            {
+                _sqlConnection.Open();
+                da.FillSchema(schema, SchemaType.Source);
+                _sqlConnection.Close();
+                return schema;
+            }
+            finally
+            {
+                if (_sqlConnection.State != ConnectionState.Closed)
+                {
+                    _sqlConnection.Close();
+                }
+            }
         }
 
         public DataTable GetSchemaForTable(string tableName)
@@ -348,13 +359,13 @@ namespace Quadabex.Library
                             // Replacing "name," first stops a parameter such as @Col from matching
                             // inside @Col2. For example, with "@A,@AB" and @A first, the result is
                             // "'x',@AB" and not "'x'B".
-                            line = line.Replace(parameter.ParameterName + ",", dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'") + ",");
+                            line = line.Replace(parameter.ParameterName + ",", (dr.IsNull(parameter.SourceColumn) ? "NULL" : dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'")) + ",");
                         }
                         else
                         {
                             // Single quotes are doubled and every value is quoted, so it is stored
-                            // as text; DBNull becomes ''.
-                            line = line.Replace(parameter.ParameterName, dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'"));
+                            // as text; DBNull becomes NULL.
+                            line = line.Replace(parameter.ParameterName, dr.IsNull(parameter.SourceColumn) ? "NULL" : dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'"));
                         }
                     }
                     line += ";";

@@ -278,15 +278,16 @@ namespace Quadabex.Library
         }
 
         /// <summary>
-        /// Only closes an open connection; a closed one stays referenced and usable.
+        /// Disposes the connection and closes the sqlite-net connection over the same file.
         /// </summary>
         public void Dispose()
         {
-            if (_sqlConnection != null && _sqlConnection.State != ConnectionState.Closed)
+            if (_sqlConnection != null)
             {
-                _sqlConnection.Close();
+                _sqlConnection.Dispose();
                 _sqlConnection = null;
             }
+            _sqliteConnection?.CloseAsync().GetAwaiter().GetResult();
         }
 
         /// <summary>

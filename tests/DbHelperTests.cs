@@ -77,9 +77,9 @@ namespace Quadabex.Library.Tests
             var table = db.GetSchemaForTable("T");
             Assert.Equal(new[] { "Id", "Name" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             table.Rows.Add(3, "O'Neil");
-            table.Rows.Add(4, "e");
+            table.Rows.Add(4, DBNull.Value);
             db.BulkInsert(table, "T");
-            Assert.Equal(new[] { "a", "b", "O'Neil", "e" }, db.RetrieveDataRowFromDB("SELECT Name FROM T ORDER BY Id").Select(r => r["Name"].ToString()));
+            Assert.Equal(new[] { "a", "b", "O'Neil", "NULL" }, db.RetrieveDataRowFromDB("SELECT IFNULL(Name, 'NULL') AS Name FROM T ORDER BY Id").Select(r => r["Name"].ToString()));
         }
 
         [Fact]
