@@ -349,6 +349,9 @@ namespace Quadabex.Library
                     var line = Adapter.InsertCommand.CommandText;
                     foreach (SQLiteParameter parameter in Adapter.InsertCommand.Parameters)
                     {
+                        // Single quotes are doubled and every value is quoted, so it is stored
+                        // as text; DBNull becomes NULL.
+                        var value = dr.IsNull(parameter.SourceColumn) ? "NULL" : dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'");
                         // i get a string like this @FirstColumn,@SecondColumn,.....
                         // and if i replace the @FirstColumn i could have problems
                         // for this reason i check if in the mapping parameter
@@ -359,13 +362,11 @@ namespace Quadabex.Library
                             // Replacing "name," first stops a parameter such as @Col from matching
                             // inside @Col2. For example, with "@A,@AB" and @A first, the result is
                             // "'x',@AB" and not "'x'B".
-                            line = line.Replace(parameter.ParameterName + ",", (dr.IsNull(parameter.SourceColumn) ? "NULL" : dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'")) + ",");
+                            line = line.Replace(parameter.ParameterName + ",", value + ",");
                         }
                         else
                         {
-                            // Single quotes are doubled and every value is quoted, so it is stored
-                            // as text; DBNull becomes NULL.
-                            line = line.Replace(parameter.ParameterName, dr.IsNull(parameter.SourceColumn) ? "NULL" : dr[parameter.SourceColumn].ToString().Replace("'", "''").SurroundWith("'"));
+                            line = line.Replace(parameter.ParameterName, value);
                         }
                     }
                     line += ";";
