@@ -321,15 +321,10 @@ namespace Quadabex.Library
                 {
                     CommandTimeout = 0
                 };
-                var DataRowsList = new List<DataRow>();
                 _sqlConnection.Open();
                 using (var rd = com.ExecuteReader())
                 {
                     dt.Load(rd);
-                    foreach (DataRow dr in dt.Rows)
-                    {
-                        DataRowsList.Add(dr);
-                    }
                 }
 
                 _sqlConnection.Close();
