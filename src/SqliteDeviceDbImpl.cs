@@ -24,7 +24,7 @@ namespace Quadabex.Library
             { return $"Data source={_dbFilePath};"; }
         }
 
-        public System.Data.Common.DbConnection Connection
+        public DbConnection Connection
         {
             get { return _sqlConnection; }
         }
@@ -50,7 +50,7 @@ namespace Quadabex.Library
         /// <summary>
         /// Returns a new, unopened connection that the caller owns and must open and dispose.
         /// </summary>
-        public System.Data.Common.DbConnection PipeOpenConnection()
+        public DbConnection PipeOpenConnection()
         {
             return new SqliteConnection(_connectionString);
         }
