@@ -13,20 +13,16 @@ namespace Quadabex.Library.Datastore.Repository
         protected DatabaseHelper _databaseHelper;
         protected string _tableName;
         protected string[] _columns;
-        protected string _searchColumns;
-        protected int _pageSize;
 
         /// <summary>
         /// columns is the comma-separated list of the columns that Add writes; searchColumns and
-        /// pageSize are kept as given.
+        /// pageSize are not used.
         /// </summary>
         public RepositorySqliteNetBase(DatabaseHelper databaseHelper, string tableName, string columns, string searchColumns, int pageSize)
         {
             _databaseHelper = databaseHelper;
             _tableName = tableName;
             _columns = columns.Split(',').Select(c => c.Trim()).ToArray();
-            _searchColumns = searchColumns;
-            _pageSize = pageSize;
         }
 
         public RepositorySqliteNetBase(string[] connectionString, DatabaseHelper.DatabaseType databaseType, string tableName, string columns, string searchColumns, int pageSize) :
